@@ -90,7 +90,7 @@ namespace TorbeRel
             sw.WriteLine(directories.Length.ToString() + " : -- List of Subdirectories");
             foreach (DirectoryInfo dir in directories)
             {
-                sw.WriteLine("\'" + fun.handleQuotes(CaseName(dir.ToString(), tcase)) + "\'");
+                sw.WriteLine("\'" + fun.handleQuotes(CaseName(dir.Name, tcase)) + "\'");
             }
             sw.WriteLine(":");
 
