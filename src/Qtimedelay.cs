@@ -6,7 +6,7 @@ namespace TorbeRel {
             // Create an instance of StreamReader to read from a file
             StreamReader SR = new StreamReader(file);
 			// Get the specified number of seconds to wait 
-			double tim = Convert.ToInt16(SR.ReadLine());
+			double tim = Convert.ToDouble(SR.ReadLine());
             // Close StreamReader
             SR.Close();
 			

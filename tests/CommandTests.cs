@@ -62,7 +62,8 @@ namespace TorbeRel.Tests
         {
             Stopwatch watch = Stopwatch.StartNew();
             Run("Qtimedelay", "1");
-            Assert.InRange(watch.ElapsedMilliseconds, 950, 5000);
+            Run("Qtimedelay", "0.5");
+            Assert.InRange(watch.ElapsedMilliseconds, 1450, 6000);
         }
 
         [Theory]
