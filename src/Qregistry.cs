@@ -81,14 +81,14 @@ namespace TorbeRel {
 	    [DllImport("Advapi32.dll")] 
 		static extern uint RegOpenKeyEx(UIntPtr hKey, 
 			string lpSubKey, uint ulOptions, int 
-			samDesired,out int phkResult);
+			samDesired,out UIntPtr phkResult);
 	    
 	    
 	    [DllImport("Advapi32.dll")] 
-		static extern uint RegCloseKey(int hKey); 
+		static extern uint RegCloseKey(UIntPtr hKey); 
 		
 	    [DllImport("Advapi32.dll")] 
-		static extern int RegQueryValueEx(int hKey, 
+		static extern int RegQueryValueEx(UIntPtr hKey, 
 			string lpValueName, int lpReserved, 
 			ref uint lpType, System.Text.StringBuilder 
 			lpData, ref uint lpcbData); 
@@ -104,7 +104,7 @@ namespace TorbeRel {
 		
 		static string GetRegKey64(string handle, string inKeyName, RegSAM in32or64key, string inPropertyName) { 
 	
-		    int hKey = 0; 
+		    UIntPtr hKey = UIntPtr.Zero; 
 		    try 
 		    { 
 				uint lRes = RegOpenKeyEx(ConvertToHive(handle),inKeyName,0,(int)RegSAM.QueryValue |(int)in32or64key, out hKey);
@@ -118,13 +118,14 @@ namespace TorbeRel {
                 uint pType = 0; // value type
                 uint pcbData = (uint)1024;  // I've made this BIG to simplify string building
                 System.Text.StringBuilder pvData = new System.Text.StringBuilder(1024); //pvData is a string "buffer"
-                RegQueryValueEx(hKey, inPropertyName, 0, ref pType, pvData, ref pcbData); // This function takes the varname investigated, and a string buffer for the output
+                if (RegQueryValueEx(hKey, inPropertyName, 0, ref pType, pvData, ref pcbData) != 0 || (pType != 1 && pType != 2)) // This function takes the varname investigated, and a string buffer for the output
+                    return null; // no such value, too long for the buffer, or not a string (REG_SZ 1, REG_EXPAND_SZ 2)
 				string returnString = pvData.ToString(); //Convert the string buffer to a C# string. The length refers to amount of chars in the buffer
 		        return returnString;
 		    } 
 		    finally 
 		    { 
-		        if (hKey != 0) 
+		        if (hKey != UIntPtr.Zero) 
 		            RegCloseKey(hKey);// Closes the key
 		    } 
 		} 

@@ -9,9 +9,6 @@
 #include <sys/stat.h>
 
 #define ERROR_FILE_NOT_FOUND 2
-#define MAX_KEYS 64
-
-static char *keys[MAX_KEYS];
 
 static const char *hive(size_t hKey)
 {
@@ -25,13 +22,12 @@ static const char *hive(size_t hKey)
     return NULL;
 }
 
-/* Opens the key's folder: a handle (1 to MAX_KEYS) and 0 when it exists */
-unsigned int RegOpenKeyEx(size_t hKey, const char *lpSubKey, unsigned int ulOptions, int samDesired, int *phkResult)
+/* Opens the key's folder: as handle, pointer-sized as Windows' HKEY, the folder's path; and 0 when it exists */
+unsigned int RegOpenKeyEx(size_t hKey, const char *lpSubKey, unsigned int ulOptions, int samDesired, size_t *phkResult)
 {
     const char *root = getenv("TORBEREL_REGISTRY");
     struct stat st;
     char *path, *c;
-    int i;
     *phkResult = 0;
     if (root == NULL || hive(hKey) == NULL)
         return ERROR_FILE_NOT_FOUND;
@@ -40,27 +36,24 @@ unsigned int RegOpenKeyEx(size_t hKey, const char *lpSubKey, unsigned int ulOpti
     for (c = path; *c; c++)
         if (*c == '\\')
             *c = '/';
-    for (i = 0; i < MAX_KEYS && keys[i] != NULL; i++)
-        ;
-    if (i == MAX_KEYS || stat(path, &st) != 0 || !S_ISDIR(st.st_mode)) {
+    if (stat(path, &st) != 0 || !S_ISDIR(st.st_mode)) {
         free(path);
         return ERROR_FILE_NOT_FOUND;
     }
-    keys[i] = path;
-    *phkResult = i + 1;
+    *phkResult = (size_t)path;
     return 0;
 }
 
 /* Copies the text of the value's file, less its closing line break, into lpData */
-int RegQueryValueEx(int hKey, const char *lpValueName, int lpReserved, unsigned int *lpType, char *lpData, unsigned int *lpcbData)
+int RegQueryValueEx(size_t hKey, const char *lpValueName, int lpReserved, unsigned int *lpType, char *lpData, unsigned int *lpcbData)
 {
     char *path;
     FILE *f;
     size_t n;
-    if (hKey < 1 || hKey > MAX_KEYS || keys[hKey - 1] == NULL || *lpcbData == 0)
+    if (hKey == 0 || *lpcbData == 0)
         return ERROR_FILE_NOT_FOUND;
-    path = malloc(strlen(keys[hKey - 1]) + strlen(lpValueName) + 2);
-    sprintf(path, "%s/%s", keys[hKey - 1], lpValueName);
+    path = malloc(strlen((char *)hKey) + strlen(lpValueName) + 2);
+    sprintf(path, "%s/%s", (char *)hKey, lpValueName);
     f = fopen(path, "r");
     free(path);
     if (f == NULL)
@@ -75,11 +68,10 @@ int RegQueryValueEx(int hKey, const char *lpValueName, int lpReserved, unsigned 
     return 0;
 }
 
-unsigned int RegCloseKey(int hKey)
+unsigned int RegCloseKey(size_t hKey)
 {
-    if (hKey < 1 || hKey > MAX_KEYS || keys[hKey - 1] == NULL)
+    if (hKey == 0)
         return ERROR_FILE_NOT_FOUND;
-    free(keys[hKey - 1]);
-    keys[hKey - 1] = NULL;
+    free((char *)hKey);
     return 0;
 }

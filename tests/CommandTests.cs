@@ -135,15 +135,15 @@ namespace TorbeRel.Tests
         }
 
         [Fact]
-        public void QregistryReadsAPresentValueAndRepliesTwoForAMissingKey()
+        public void QregistryReadsAPresentValueAndRepliesTwoForAMissingKeyOrValue()
         {
             // Through the stand-in in stubs/, which reads the folder tree named by TORBEREL_REGISTRY
             string root = NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "HKLM", "SOFTWARE", "Acme"));
             File.WriteAllText(Path.Combine(root, "HKLM", "SOFTWARE", "Acme", "InstallDir"), "C:\\Acme\n");
             Environment.SetEnvironmentVariable("TORBEREL_REGISTRY", root);
-            Assert.Equal(new[] { "C:\\Acme", "_()_2" },
-                Run("Qregistry", "BIT64", "@REGMACHINE", "2", "'SOFTWARE\\Acme_()_InstallDir'", "'SOFTWARE\\Nowhere_()_InstallDir'"));
+            Assert.Equal(new[] { "C:\\Acme", "_()_2", "_()_2" },
+                Run("Qregistry", "BIT64", "@REGMACHINE", "3", "'SOFTWARE\\Acme_()_InstallDir'", "'SOFTWARE\\Nowhere_()_InstallDir'", "'SOFTWARE\\Acme_()_Version'"));
         }
 
         [Fact]
