@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using TorbeRel;
 using System.Collections.Generic;
 
 namespace TorbeRel
@@ -10,7 +9,7 @@ namespace TorbeRel
         Functions fun = new Functions();
         public Dirlist(string file)
         {
-            StreamReader sr = new StreamReader(@file);
+            StreamReader sr = new StreamReader(file);
             string cwd = Utils.readString(sr);
             string searchpath = Utils.readString(sr);
             string tcase = sr.ReadLine();
@@ -24,7 +23,7 @@ namespace TorbeRel
             {
                 sr.Close();
                 //Directory couldn't be opened! Directory not found!
-                StreamWriter swr = new StreamWriter(@file);
+                StreamWriter swr = new StreamWriter(file);
                 swr.WriteLine("0 :");
                 swr.WriteLine("\'\' :");
                 swr.WriteLine("0");
@@ -62,7 +61,7 @@ namespace TorbeRel
                 }
             }
             sr.Close();
-            StreamWriter sw = new StreamWriter(@file);
+            StreamWriter sw = new StreamWriter(file);
             sw.WriteLine("1 :");
             sw.WriteLine("\'" + fun.handleQuotes(CaseName(searchpath, tcase)) + "\' :");
             foreach (int item in ndirlist)

@@ -9,7 +9,7 @@ namespace TorbeRel
         public Permute(string file)
         {
             int N, K;
-            StreamReader sr = new StreamReader(@file);
+            StreamReader sr = new StreamReader(file);
             N = Convert.ToInt16(Convert.ToDouble(sr.ReadLine().Trim()));
             int[] R = new int[N + 1];
             int sum = 0;
@@ -31,7 +31,7 @@ namespace TorbeRel
 
             K = 0;
             int NPERMUT = 0;
-            sw = new StreamWriter(@file);
+            sw = new StreamWriter(file);
             PERMUT(sum, N, R, A, ref NPERMUT, ref K, selected, num);
 
             if (K != 0)

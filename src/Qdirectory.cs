@@ -20,7 +20,7 @@ namespace TorbeRel
             string rootFolder = Utils.readString(SR).Substring(1);
             string currentFolder = Utils.readString(SR).Substring(1);
             string newfolderButton = SR.ReadLine();
-			bool nsButton = true;;
+			bool nsButton = true;
 			if (newfolderButton == "NO") nsButton = false;
     		SR.Close();
             StreamWriter SW = new StreamWriter(file);
@@ -103,7 +103,7 @@ namespace TorbeRel
             string folder = "*";
 
             // Show folder browser with option to create new folder, if newfolderButton is true
-            uint flag = Convert.ToUInt32(0);
+            uint flag = 0;
             if (!newfolderButton) flag |= BIF_NONEWFOLDERBUTTON;
             Type t = Type.GetTypeFromProgID("Shell.Application");
             object o = Activator.CreateInstance(t);

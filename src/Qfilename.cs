@@ -71,9 +71,7 @@ namespace TorbeRel {
 					SW.WriteLine(fileSplit.Length.ToString() + " :");
 	                SW.WriteLine("'" + fun.handleQuotes(folder) + "' :");
 	                foreach (string st in fileSplit) {
-	                    FileInfo file_Notation = new FileInfo(st);
 						// The . is removed with "replace"
-	                    string fileExt = file_Notation.Extension.Replace(".", "");
 						SW.WriteLine("'" + fun.handleQuotes(st) + "'");
 	                    SW.WriteLine("'" + fun.handleQuotes(Path.GetFileNameWithoutExtension(st)) + "'");
 	                    SW.WriteLine("'" + fun.handleQuotes(Path.GetExtension(st).Replace(".", string.Empty)) + "'");

@@ -51,11 +51,10 @@ namespace TorbeRel {
             }
 			
 			// Determine what message box to display
-			DialogResult result;
  			if (waitsec <= 0) {
-				result = MessageBox.Show(message, caption, MessageBoxButtons.OK, message_Icon);
+				MessageBox.Show(message, caption, MessageBoxButtons.OK, message_Icon);
 			} else {
-				result = MessageBoxEx.Show(message, caption,MessageBoxButtons.OK,message_Icon,(uint)waitsec);
+				MessageBoxEx.Show(message, caption,MessageBoxButtons.OK,message_Icon,(uint)waitsec);
 			}
 		}
 	}

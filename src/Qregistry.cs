@@ -26,7 +26,6 @@ namespace TorbeRel {
 			int howmany = Convert.ToInt16(SR.ReadLine());
 			// Create arrays with size 'howmany'
 			string[] getlist = new string[howmany];
-			string[] delimiter = new string[] { "_()_" };
 			string[] name = new string[howmany];
 			string[] keyname = new string[howmany];
 			
@@ -116,12 +115,11 @@ namespace TorbeRel {
 					return null;
 		        }
                 uint pType = 0; // value type
-                uint pcbData = (uint)1024;  // I've made this BIG to simplify string building
+                uint pcbData = 1024;  // I've made this BIG to simplify string building
                 System.Text.StringBuilder pvData = new System.Text.StringBuilder(1024); //pvData is a string "buffer"
                 if (RegQueryValueEx(hKey, inPropertyName, 0, ref pType, pvData, ref pcbData) != 0 || (pType != 1 && pType != 2)) // This function takes the varname investigated, and a string buffer for the output
                     return null; // no such value, too long for the buffer, or not a string (REG_SZ 1, REG_EXPAND_SZ 2)
-				string returnString = pvData.ToString(); //Convert the string buffer to a C# string. The length refers to amount of chars in the buffer
-		        return returnString;
+		        return pvData.ToString(); //Convert the string buffer to a C# string. The length refers to amount of chars in the buffer
 		    } 
 		    finally 
 		    { 

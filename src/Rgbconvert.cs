@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using TorbeRel;
 
 namespace TorbeRel
 {
@@ -22,12 +21,11 @@ namespace TorbeRel
         public Rgbconvert(string file)
         {
             char[] separators = { ' ' };
-            RegexOptions options = RegexOptions.None;
-            Regex regex = new Regex(@"[ ]{2,}", options);
+            Regex regex = new Regex(@"[ ]{2,}");
 
             List<RGB> newlist = new List<RGB>();
 
-            using (StreamReader reader = new StreamReader(@file))
+            using (StreamReader reader = new StreamReader(file))
             {
                 string line;
                 while ((line = reader.ReadLine()) != null)
@@ -40,7 +38,7 @@ namespace TorbeRel
 
                 }
             }
-            StreamWriter writer = new StreamWriter(@file);
+            StreamWriter writer = new StreamWriter(file);
             foreach (RGB item in newlist)
             {
                 writer.WriteLine("{0} {1} {2}", item.R, item.G, item.B);
@@ -51,12 +49,10 @@ namespace TorbeRel
 
         internal static RGB GetContrast(double red, double green, double blue)
         {
-            RGB rgb;
-            rgb.R = red; rgb.G = green; rgb.B = blue;
             RGB color = new RGB();
-            color.R = rgb.R;
-            color.G = rgb.G;
-            color.B = rgb.B;
+            color.R = red;
+            color.G = green;
+            color.B = blue;
             HSB hsb = ConvertToHSB(color);
 
             if (hsb.H < 180)

@@ -316,7 +316,7 @@ namespace TorbeRel
                                             sumfst = sumfst + vsd[iostar + lout[i]];
                                         }
 
-                                        sumfst = sumfst / Convert.ToDouble(l);
+                                        sumfst = sumfst / l;
                                         xmean[j] = xmean[j] - xstd[j] * sumfst;
                                     } // for
 
@@ -327,8 +327,8 @@ namespace TorbeRel
                                         ozero = ozero + vmea[lout[i]];
                                     }
 
-                                    xmean[j] = xmean[j] - xstd[j] * ozero / Convert.ToDouble(l);
-                                    double avydf = ozero / Convert.ToDouble(k);
+                                    xmean[j] = xmean[j] - xstd[j] * ozero / l;
+                                    double avydf = ozero / k;
                                     double sxx = 1.0;
                                     for (i = 1; i <= k; i++)
                                     {
@@ -336,7 +336,7 @@ namespace TorbeRel
                                         sxx = sxx - t2 * t2;
                                     } // for
 
-                                    sxx = sxx - ozero * ozero * (1.0 / Convert.ToDouble(l) + 1.0 / Convert.ToDouble(k));
+                                    sxx = sxx - ozero * ozero * (1.0 / l + 1.0 / k);
                                     double denom = 1.0 / sxx;
                                     if (lopt[7])
                                     {
@@ -404,7 +404,7 @@ namespace TorbeRel
                                     j = n;
                                 }
                                 double scale = xstd[m + 1];
-                                scale = scale * scale / Convert.ToDouble(j);
+                                scale = scale * scale / j;
                                 for (i = 1; i <= idef; i++)
                                 {
                                     sw.WriteLine(press[i] * scale);
@@ -441,7 +441,7 @@ namespace TorbeRel
                                 }
                                 if (lrmr && lanal[2])
                                 {
-                                    double denc = Convert.ToDouble(lenria);
+                                    double denc = lenria;
                                     int lh = 0;
                                     for (i = 1; i <= lbeta; i++)
                                     {
@@ -710,7 +710,7 @@ namespace TorbeRel
 
             if (FIXDIM)
             {
-                double avfact = Convert.ToDouble(NG);
+                double avfact = NG;
                 if (LSTOR[2] || LSTOR[3])
                 {
                     LEE = 0;
@@ -730,7 +730,7 @@ namespace TorbeRel
             } // if
             else
             {
-                var avfact = Convert.ToDouble(NG);
+                double avfact = NG;
                 if (LSTOR[2] || LSTOR[3])
                 {
                     for (int i = 1; i <= IST; i++)
@@ -963,13 +963,12 @@ namespace TorbeRel
         private void CENOUT(int N, double[] Y, ref double[] R, int[] LOUT, int NL)
         {
             double avy = 0.0;
-            avy = 0.0;
 
             for (int i = 1; i <= NL; i++)
             {
                 avy = avy + Y[LOUT[i]];
             }
-            avy = avy / Convert.ToDouble(N - NL);
+            avy = avy / (N - NL);
 
             for (int i = 1; i <= N; i++)
             {
@@ -991,7 +990,7 @@ namespace TorbeRel
             {
                 avy = avy + Y[startYR - 1 + LOUT[i]];
             }
-            avy = avy / Convert.ToDouble(N - NL);
+            avy = avy / (N - NL);
 
             // Calculate sd.
             S = 0.0;
