@@ -40,17 +40,17 @@ namespace TorbeRel
 
             int npaths = Convert.ToInt16(sr.ReadLine());
             List<int> ndirlist = new List<int>();
-            List<string> directory = new List<string>();
+            List<string> filenames = new List<string>();
             for (int i = 0; i < npaths; i++)
             {
-                string filepath = Utils.readString(sr);
+                string pattern = Utils.readString(sr);
                 try
                 {
-                    string[] filePaths = Directory.GetFiles(searchpath, filepath);
+                    string[] filePaths = Directory.GetFiles(searchpath, pattern);
                     ndirlist.Add(filePaths.Length);
                     foreach (string item in filePaths)
                     {
-                        directory.Add(Path.GetFileName(item));
+                        filenames.Add(Path.GetFileName(item));
                     }
 
                 }
@@ -69,19 +69,19 @@ namespace TorbeRel
                 sw.WriteLine(item);
             }
             sw.WriteLine(":");
-            int ndir = directory.Count;
-            sw.WriteLine(ndir.ToString() + " : -- List of files");
-            for (int i = 0; i < ndir; i++)
+            int nfiles = filenames.Count;
+            sw.WriteLine(nfiles.ToString() + " : -- List of files");
+            for (int i = 0; i < nfiles; i++)
             {
-                string name = CaseName(directory[i], tcase);
+                string name = CaseName(filenames[i], tcase);
                 sw.WriteLine("\'" + fun.handleQuotes(name) + "\'");
                 sw.WriteLine("\'" + fun.handleQuotes(Path.GetFileNameWithoutExtension(name)) + "\'");
-                string ext = Path.GetExtension(directory[i]).Replace(".", String.Empty);
+                string ext = Path.GetExtension(filenames[i]).Replace(".", String.Empty);
                 sw.WriteLine("\'" + fun.handleQuotes(CaseName(ext, tcase)) + "\'");
-                sw.WriteLine(GetSizeKb(directory[i]));
-                sw.WriteLine(String.Format("\'{0:dd-MM-yyyy}\'", File.GetLastWriteTime(directory[i])));
-                sw.WriteLine(String.Format("\'{0:HH:mm:ss}\'", File.GetLastWriteTime(directory[i])));
-                sw.WriteLine("\'" + GetAttribute(directory[i]) + "\'");
+                sw.WriteLine(GetSizeKb(filenames[i]));
+                sw.WriteLine(String.Format("\'{0:dd-MM-yyyy}\'", File.GetLastWriteTime(filenames[i])));
+                sw.WriteLine(String.Format("\'{0:HH:mm:ss}\'", File.GetLastWriteTime(filenames[i])));
+                sw.WriteLine("\'" + GetAttribute(filenames[i]) + "\'");
             }
             sw.WriteLine(":");
             DirectoryInfo di = new DirectoryInfo(searchpath);

@@ -37,7 +37,7 @@ namespace TorbeRel {
 			// Whether an open message box with the same caption is closed first
             string forced = SR.ReadLine();
 			// Check time
-			int waitsec = 1000*Convert.ToInt16(SR.ReadLine());
+			int waitms = 1000*Convert.ToInt16(SR.ReadLine());
             // Close StreamReader
             SR.Close();
             File.Delete(file);
@@ -51,10 +51,10 @@ namespace TorbeRel {
             }
 			
 			// Determine what message box to display
- 			if (waitsec <= 0) {
+ 			if (waitms <= 0) {
 				MessageBox.Show(message, caption, MessageBoxButtons.OK, message_Icon);
 			} else {
-				MessageBoxEx.Show(message, caption,MessageBoxButtons.OK,message_Icon,(uint)waitsec);
+				MessageBoxEx.Show(message, caption,MessageBoxButtons.OK,message_Icon,(uint)waitms);
 			}
 		}
 	}

@@ -20,14 +20,14 @@ namespace TorbeRel {
 			
 			// Read in 'opsys': "BIT32" or "otherwise"
 			string opsys = SR.ReadLine();
-			// SAM names the root key, e.g. "@REGMACHINE"
-			string SAM = SR.ReadLine();
+			// hive names the root key, e.g. "@REGMACHINE"
+			string hive = SR.ReadLine();
 			// Read in 'howmany'
 			int howmany = Convert.ToInt16(SR.ReadLine());
 			// Create arrays with size 'howmany'
 			string[] getlist = new string[howmany];
-			string[] name = new string[howmany];
 			string[] keyname = new string[howmany];
+			string[] valuename = new string[howmany];
 			
 			// For each of the 'howmany'
 			for (int i = 0; i < howmany; i++) {
@@ -35,22 +35,22 @@ namespace TorbeRel {
 				string st = SR.ReadLine();
 				// Find the index of the delimiter "_()_"
 				int split = st.IndexOf("_()_");
-				// The preceding string is saved in a list name, whereas
-				// the following string is saved in another list with keyname
-				name[i] = st.Substring(1, split-1);
-				keyname[i] = st.Substring(split+4,st.Length-split-5);
+				// The preceding string is saved in a list keyname, whereas
+				// the following string is saved in another list with valuename
+				keyname[i] = st.Substring(1, split-1);
+				valuename[i] = st.Substring(split+4,st.Length-split-5);
 				
 				/*
-				 try, get registry information at the point specified by 'SAM' and 'name'
+				 try, get registry information at the point specified by 'hive' and 'keyname'
 				 if not found, getlist[i] is set to "_()_2"
 				*/
                 try {
 				    // Get registry key string
 				    if (opsys == "BIT32") {
-					    getlist[i] = RegistryWOW6432.GetRegKey32(SAM, name[i], keyname[i]);
+					    getlist[i] = RegistryWOW6432.GetRegKey32(hive, keyname[i], valuename[i]);
 				    } else {
 					    // Get registry key string
-					    getlist[i] = RegistryWOW6432.GetRegKey64(SAM, name[i], keyname[i]);
+					    getlist[i] = RegistryWOW6432.GetRegKey64(hive, keyname[i], valuename[i]);
 				    }
 				    if (getlist[i] == null) {
 					    // Handle no key
@@ -94,14 +94,14 @@ namespace TorbeRel {
 	    
 		
 		public static string GetRegKey64(string handle,string inKeyName,string inPropertyName) {
-			return GetRegKey64(handle,inKeyName,RegSAM.WOW64_64Key,inPropertyName); 
+			return GetRegKey(handle,inKeyName,RegSAM.WOW64_64Key,inPropertyName); 
 	    }
 		
 		public static string GetRegKey32(string handle, string inKeyName,string inPropertyName) { 
-			return GetRegKey64(handle,inKeyName, RegSAM.WOW64_32Key,inPropertyName); 
+			return GetRegKey(handle,inKeyName, RegSAM.WOW64_32Key,inPropertyName); 
 	    } 
 		
-		static string GetRegKey64(string handle, string inKeyName, RegSAM in32or64key, string inPropertyName) { 
+		static string GetRegKey(string handle, string inKeyName, RegSAM in32or64key, string inPropertyName) { 
 	
 		    UIntPtr hKey = UIntPtr.Zero; 
 		    try 
@@ -129,14 +129,14 @@ namespace TorbeRel {
 		} 
 		
 		static private UIntPtr ConvertToHive(string handle) {
-			var oRoot			= new UIntPtr(0x80000002u);	// HKLM
+			var oLocalMachine	= new UIntPtr(0x80000002u);	// HKLM
 			var oCurrentUser	= new UIntPtr(0x80000001);	// HKCU
 			var oClassesRoot	= new UIntPtr(0x80000000u);	//	HKCR
 			var oUsers			= new UIntPtr(0x80000003);	// HKU
 			var oCurrentConfig	= new UIntPtr(0x80000005);	// HKCC
 			if (handle == "@REGMACHINE") {
 				// HKEY_LOCAL_MACHINE: HKLM
-				return oRoot;
+				return oLocalMachine;
 			} else if (handle == "@REGCLASSES") {
 				// HKEY_CLASSES_ROOT: HKCR
 				return oClassesRoot;
@@ -150,7 +150,7 @@ namespace TorbeRel {
 				// HKEY_CURRENT_CONFIG: HKCC
 				return oCurrentConfig;
 			} else {
-				return oRoot;
+				return oLocalMachine;
 			}
 		}
 	

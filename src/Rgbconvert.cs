@@ -31,9 +31,9 @@ namespace TorbeRel
                 while ((line = reader.ReadLine()) != null)
                 {
                     line = regex.Replace(line.Trim(), " ");
-                    string[] linebreak = line.Split(separators);
+                    string[] fields = line.Split(separators);
 
-                    RGB color = GetContrast(Convert.ToDouble(linebreak[0]), Convert.ToDouble(linebreak[1]), Convert.ToDouble(linebreak[2]));
+                    RGB color = GetContrast(Convert.ToDouble(fields[0]), Convert.ToDouble(fields[1]), Convert.ToDouble(fields[2]));
                     newlist.Add(color);
 
                 }

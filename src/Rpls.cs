@@ -633,7 +633,7 @@ namespace TorbeRel
             ORDER(N, ref ILEAV, ref IGROUP);
 
             // Find type and number of groups and assign pointers to items in each one.
-            var l20 = false;            // Logical flag used only in one area.
+            var testSet = false;        // Groups 2 and 1: group 2 is held out once as a test set.
             var single = false;         // Only one hold-out set to process.
             if (ILEAV[IGROUP[1]] == ILEAV[IGROUP[N]])
             {
@@ -644,7 +644,7 @@ namespace TorbeRel
             }
             else if (ILEAV[IGROUP[1]] == 2 && ILEAV[IGROUP[N]] == 1)
             {
-                l20 = true;
+                testSet = true;
                 NG = 2;
                 NTOT = N + 1;
                 IG = 1;
@@ -705,7 +705,7 @@ namespace TorbeRel
                 }
 
                 SUM = SUM + ONE;
-                CGLS(ref NPLS, ref ISTOR, ref LSTOR, ref N, ref R, ref T, ref M, ref B, ref G, ref D, ref X, ref FIXDIM, ref PRECIS, ref l20, ref PRESS, ref BETA, ref VARBET, ref COEF, ref RESI, ref DMAHA, ref TT, ref TNORM, ref ALFA, ref GS, ref S, ref SUM, ref LOUT, ref NL);
+                CGLS(ref NPLS, ref ISTOR, ref LSTOR, ref N, ref R, ref T, ref M, ref B, ref G, ref D, ref X, ref FIXDIM, ref PRECIS, ref testSet, ref PRESS, ref BETA, ref VARBET, ref COEF, ref RESI, ref DMAHA, ref TT, ref TNORM, ref ALFA, ref GS, ref S, ref SUM, ref LOUT, ref NL);
             }
 
             if (FIXDIM)
@@ -714,15 +714,15 @@ namespace TorbeRel
                 if (LSTOR[2] || LSTOR[3])
                 {
                     LEE = 0;
-                    for (int jjj = 1; jjj <= M; jjj++)
+                    for (int j = 1; j <= M; j++)
                     {
-                        BETA[jjj] = BETA[jjj] * VSD[M + 1] / VSD[jjj];
+                        BETA[j] = BETA[j] * VSD[M + 1] / VSD[j];
                         if (LSTOR[3])
                         {
-                            for (int i = 1; i <= jjj; i++)
+                            for (int i = 1; i <= j; i++)
                             {
                                 LEE = LEE + 1;
-                                VARBET[LEE] = (avfact - ONE) / avfact * VARBET[LEE] / VSD[i] * VSD[M + 1] * VSD[M + 1] / VSD[jjj];
+                                VARBET[LEE] = (avfact - ONE) / avfact * VARBET[LEE] / VSD[i] * VSD[M + 1] * VSD[M + 1] / VSD[j];
                             } // for
                         }
                     } // for
@@ -984,7 +984,7 @@ namespace TorbeRel
         private void STAOUT(int N, double[] Y, ref double[] R, ref double S, int[] LOUT, int NL, int startYR)
         {
             // Calculate mean.
-            double ZERO = 1.0;
+            double ONE = 1.0;
             double avy = 0.0;
             for (int i = 1; i <= NL; i++)
             {
@@ -999,8 +999,8 @@ namespace TorbeRel
                 double TOP = Y[startYR - 1 + LOUT[i]] + avy;
                 S = S + TOP * TOP;
             }
-            S = ZERO + N * avy * avy - S;
-            if (S + ZERO <= ZERO) S = ZERO;
+            S = ONE + N * avy * avy - S;
+            if (S + ONE <= ONE) S = ONE;
             S = Math.Sqrt(S);
 
             // Calculate standardized data.
